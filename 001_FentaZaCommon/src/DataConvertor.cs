@@ -17,7 +17,7 @@ namespace FentaZa.Common
             {
                 DataRow row = result.NewRow();
                 foreach (PropertyDescriptor prop in properties)
-                    row[prop.Name] = prop.GetValue(item);
+                    row[prop.Name] = prop.GetValue(item) ?? DBNull.Value;
                 result.Rows.Add(row);
             }
             return result;
@@ -91,7 +91,7 @@ namespace FentaZa.Common
             DataTable result = new DataTable(entryType.Name);
             PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(entryType);
             foreach (PropertyDescriptor prop in properties)
-                result.Columns.Add(prop.Name, prop.PropertyType);
+                result.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
             return result;
         }
     }

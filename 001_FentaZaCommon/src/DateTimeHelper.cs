@@ -5,7 +5,7 @@ namespace FentaZa.Common
     /// <summary>
     /// 日期时间辅助类
     /// </summary>
-    public class DateTimeHelper
+    public static class DateTimeHelper
     {
         /// <summary>
         /// 获取月份的最小时间。比如返回某月的 2012-07-01 00:00:00
@@ -75,7 +75,7 @@ namespace FentaZa.Common
 
 
         //将datetime转化为unix时间戳
-        public static double ToUnixTimeStamp(DateTime dt)
+        public static double ToUnixTimeStamp(this DateTime dt)
         {
             double intResult = 0;
             // This uses the same local-time epoch as ToTimeStampMilliseconds, but counts seconds

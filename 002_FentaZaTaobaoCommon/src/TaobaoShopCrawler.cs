@@ -132,7 +132,7 @@ namespace FentaZa.Taobao.Common
         private string GetNextPageUrl(string baseUrl, string text)
         {
             StringCollection patternCollection = new StringCollection();
-            patternCollection.Add("<a [^<>]*?href=\"(.*?)\"\\s*>下一页</a>");
+            patternCollection.Add("<a [^<>]*?href=\"([^\"]*?)\"\\s*>下一页</a>");
             patternCollection.Add("<a[^<>]*? href=['\"]([^'\"]*?)['\"]( class=\"next\")?>下一页</a>");
             patternCollection.Add("<a[^<>]*? href=['\"]([^'\"]*?)['\"]( class=\"next\")?>下一页[^<>]*?</a>");
             patternCollection.Add("<a class=\"J_SearchAsync next\" href=\"(.*?)\">下一页</a>");

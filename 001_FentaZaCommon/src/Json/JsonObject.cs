@@ -412,12 +412,11 @@ namespace FentaZa.Common
             // The path is the application base directory, then the folder, then a timestamp and a
             // new GUID. The timestamp uses commas because ':' is not allowed in file names, for
             // example "log\2015-03-27 14,05,09_<guid>.log".
-            string file = string.Format("{0}{1}\\{2}_{3}.log", 
-                AppDomain.CurrentDomain.BaseDirectory,
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format("{0}\\{1}_{2}.log", 
                 folder,
                 DateTime.Now.ToString("yyyy-MM-dd HH,mm,ss"), 
                 Guid.NewGuid().ToString()
-            );
+            ).Replace('\\', Path.DirectorySeparatorChar));
 
             FileInfo fi = new FileInfo(file);
             // The folder is created when needed, so the callers can open the file with

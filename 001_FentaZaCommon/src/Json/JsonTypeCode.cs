@@ -1,0 +1,14 @@
+namespace FentaZa.Common.Json
+{
+    /// <summary>
+    /// The kinds of JSON value.
+    /// </summary>
+    public enum JsonTypeCode
+    {
+        Object,
+        String,
+        Number,
+        Boolean,
+        Null
+    }
+}
