@@ -34,7 +34,7 @@ namespace FentaZa.Common
                     if (_callback != null) _callback(out softName, out userName);
 
                     var reporter = new BugReporter();
-                    reporter.ReportException(ex, softName, userName);
+                    reporter.ReportException(ex, softName, userName).Join();
                 }
             }
         }

@@ -61,15 +61,15 @@ namespace FentaZa.Common
             return result;
         }
 
-        public void ReportException(Exception ex, string softName, string userName)
+        public Thread ReportException(Exception ex, string softName, string userName)
         {
             string message = ex.Message;
             string trace = CommonHelper.GetExceptionMessage(ex);
 
-            ReportMessage(message, trace, softName, userName);
+            return ReportMessage(message, trace, softName, userName);
         }
 
-        public void ReportMessage(string message, string trace, string softName, string userName)
+        public Thread ReportMessage(string message, string trace, string softName, string userName)
         {
             Thread thread = new Thread(() =>
             {
@@ -77,8 +77,8 @@ namespace FentaZa.Common
                 string data = string.Format("message={0}&trace={1}&softName={2}&userName={3}", 
                     UrlHelper.UrlEncode(message, Encoding.UTF8),
                     UrlHelper.UrlEncode(trace, Encoding.UTF8),
-                    softName, 
-                    userName);
+                    UrlHelper.UrlEncode(softName, Encoding.UTF8),
+                    UrlHelper.UrlEncode(userName, Encoding.UTF8));
 
                 try
                 {
@@ -87,6 +87,7 @@ namespace FentaZa.Common
                 catch { }
             });
             thread.Start();
+            return thread;
         }
 
         /// <summary>

@@ -166,6 +166,13 @@ namespace FentaZa.Tests
                 var text = new StringWriter();
                 new JsonNumber(1.5).Write(new JsonWriter(text));
                 Assert.Equal("1.5", text.ToString());
+
+                foreach (double value in new[] { 0.1 + 0.2, 1234567890123456, JsonNumber.MaxValue })
+                {
+                    text = new StringWriter();
+                    new JsonNumber(value).Write(new JsonWriter(text));
+                    Assert.Equal(value, JToken.Parse(text.ToString()).Value<double>());
+                }
             }
             finally
             {
@@ -202,8 +209,7 @@ namespace FentaZa.Tests
         [Fact]
         public void HashesGiveLowercaseHex()
         {
-            // Md5 writes each byte without its leading zero: 0x01 gives "1".
-            Assert.Equal("90150983cd24fb0d6963f7d28e17f72", Hash.Md5("abc"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hash.Md5("abc"));
             Assert.Equal("3cd24fb0d6963f7d", Hash.Md516("abc"));
             Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Hash.SHA1("abc"));
         }
@@ -211,12 +217,14 @@ namespace FentaZa.Tests
         [Fact]
         public void StringsSortAsNumbersAndDates()
         {
-            var ints = new List<string> { "10", "9", "x", "100" };
+            var ints = new List<string> { "10", "-5", "x", "100" };
             ints.Sort(StringComparer2.CompareAsInt32);
-            Assert.Equal(new[] { "x", "9", "10", "100" }, ints);
+            Assert.Equal(new[] { "x", "-5", "10", "100" }, ints);
 
             Assert.True(StringComparer2.CompareAsInt64("9000000000", "10000000000") < 0);
+            Assert.True(StringComparer2.CompareAsInt64("x", "-5") < 0);
             Assert.True(StringComparer2.CompareAsDecimal(1.25m.ToString(), 1.5m.ToString()) < 0);
+            Assert.True(StringComparer2.CompareAsDecimal("-5", "x") > 0);
             Assert.True(StringComparer2.CompareAsDateTime("2014-03-02", "2014-03-01") > 0);
             Assert.True(StringComparer2.CompareAsDateTime("not a date", "2014-03-01") < 0);
             Assert.True(StringComparer2.CompareAsString("a", "b") < 0);
@@ -254,12 +262,39 @@ namespace FentaZa.Tests
             for (int i = 1; i <= 10; i++)
                 pool.AddWork(state => Interlocked.Add(ref sum, (int)state), i);
             pool.WorkFinished += (s, e) => finished.Set();
+            Assert.Equal(10, pool.WorkCount);
             pool.Start();
 
             Assert.True(finished.WaitOne(20000));
             Assert.Equal(55, sum);
             Assert.Equal(10, pool.Finished);
-            Assert.Equal(10, pool.WorkCount);
+            Assert.Equal(0, pool.WorkCount);
+        }
+
+        [Fact]
+        public void SuspendedThreadPoolStartsNoFurtherWorkUntilResumed()
+        {
+            var pool = new MyThreadPool(1);
+            var firstStarted = new ManualResetEvent(false);
+            var release = new ManualResetEvent(false);
+            var secondStarted = new ManualResetEvent(false);
+            var finished = new ManualResetEvent(false);
+            pool.AddWork(state => { firstStarted.Set(); release.WaitOne(20000); }, null);
+            pool.AddWork(state => secondStarted.Set(), null);
+            pool.WorkFinished += (s, e) => finished.Set();
+            pool.Start();
+
+            Assert.True(firstStarted.WaitOne(20000));
+            pool.Suspend();
+            release.Set();
+            Assert.True(SpinWait.SpinUntil(() => pool.Finished >= 1, 20000));
+            Assert.False(secondStarted.WaitOne(300));
+            Assert.Equal(1, pool.WorkCount);
+
+            pool.Resume();
+            Assert.True(secondStarted.WaitOne(20000));
+            Assert.True(finished.WaitOne(20000));
+            Assert.Equal(0, pool.WorkCount);
         }
 
         [Fact]

@@ -92,14 +92,16 @@ namespace FentaZa.Tests
         }
 
         [Fact]
-        public void ReportMessageEncodesMessageAndTrace()
+        public void ReportMessageEncodesEveryField()
         {
             WithReportServer(server =>
             {
-                new BugReporter().ReportMessage("a&b=c 淘宝", "trace+1", "soft", "user");
+                new BugReporter().ReportMessage("a&b=c 淘宝", "trace+1", "淘宝 soft", "li&wang+1");
                 var form = HttpUtility.ParseQueryString(server.Next().Text(Encoding.UTF8));
                 Assert.Equal("a&b=c 淘宝", form["message"]);
                 Assert.Equal("trace+1", form["trace"]);
+                Assert.Equal("淘宝 soft", form["softName"]);
+                Assert.Equal("li&wang+1", form["userName"]);
             });
         }
 
@@ -121,8 +123,11 @@ namespace FentaZa.Tests
             });
         }
 
-        [Fact]
-        public void OpenPageHandsTheUrlToTheDefaultBrowser()
+        /// <summary>
+        /// Runs the action with a recording xdg-open first on PATH and gives back the URLs that
+        /// reached it, in any order, once there are as many as expected.
+        /// </summary>
+        static string[] OpenedUrls(int expected, Action action)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(dir);
@@ -134,10 +139,11 @@ namespace FentaZa.Tests
             Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
             try
             {
-                BrowserHelper.OpenPage("http://shop.example/a?x=1&y=2");
-                IEBrowserHelper.OpenPage("http://shop.example/b");
-                Assert.True(SpinWait.SpinUntil(() => File.Exists(record) && File.ReadAllLines(record).Length == 2, 20000));
-                Assert.Equal(new[] { "http://shop.example/a?x=1&y=2", "http://shop.example/b" }, File.ReadAllLines(record));
+                action();
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(record) && File.ReadAllLines(record).Length == expected, 20000));
+                string[] urls = File.ReadAllLines(record);
+                Array.Sort(urls, StringComparer.Ordinal);
+                return urls;
             }
             finally
             {
@@ -146,10 +152,25 @@ namespace FentaZa.Tests
         }
 
         [Fact]
-        public void OpenIeWithoutInternetExplorerFailsQuietly()
+        public void OpenPageHandsTheUrlToTheDefaultBrowser()
         {
-            BrowserHelper.OpenIe("http://shop.example/");
-            IEBrowserHelper.OpenIe("http://shop.example/");
+            string[] urls = OpenedUrls(2, () =>
+            {
+                BrowserHelper.OpenPage("http://shop.example/a?x=1&y=2");
+                IEBrowserHelper.OpenPage("http://shop.example/b");
+            });
+            Assert.Equal(new[] { "http://shop.example/a?x=1&y=2", "http://shop.example/b" }, urls);
+        }
+
+        [Fact]
+        public void OpenIeHandsTheUrlToInternetExplorer()
+        {
+            string[] urls = OpenedUrls(2, () =>
+            {
+                BrowserHelper.OpenIe("http://shop.example/a?x=1&y=2");
+                IEBrowserHelper.OpenIe("http://shop.example/b");
+            });
+            Assert.Equal(new[] { "http://shop.example/a?x=1&y=2", "http://shop.example/b" }, urls);
         }
 
         [Fact]

@@ -110,7 +110,7 @@ namespace FentaZa.Common.Json
         /// <returns>A string representation of this number.</returns>
         public override string ToString()
         {
-            return Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>

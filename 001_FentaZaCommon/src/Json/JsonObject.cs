@@ -184,10 +184,7 @@ namespace FentaZa.Common
             byte[] t = md51.ComputeHash(Encoding.UTF8.GetBytes(temp));
             for (int i = 0; i < t.Length; i++)
             {
-                // The "x" format drops leading zeros, so a byte of 0x0A gives "a" instead of "0a".
-                // The result can be shorter than 32 characters and cannot be compared with
-                // standard MD5 hex.
-                pwd = pwd + t[i].ToString("x");
+                pwd = pwd + t[i].ToString("x2");
             }
             return pwd;
         }
@@ -226,10 +223,8 @@ namespace FentaZa.Common
             int ix = int.MinValue;
             int iy = int.MinValue;
 
-            // TryParse writes 0 to the out value when parsing fails, so the MinValue set above is
-            // overwritten. Text that is empty, null or not a number sorts the same as "0".
-            int.TryParse(x, out ix);
-            int.TryParse(y, out iy);
+            if (!int.TryParse(x, out ix)) ix = int.MinValue;
+            if (!int.TryParse(y, out iy)) iy = int.MinValue;
 
             return ix.CompareTo(iy);
         }
@@ -238,8 +233,8 @@ namespace FentaZa.Common
             long ix = long.MinValue;
             long iy = long.MinValue;
 
-            long.TryParse(x, out ix);
-            long.TryParse(y, out iy);
+            if (!long.TryParse(x, out ix)) ix = long.MinValue;
+            if (!long.TryParse(y, out iy)) iy = long.MinValue;
 
             return ix.CompareTo(iy);
         }
@@ -248,8 +243,8 @@ namespace FentaZa.Common
             decimal ix = decimal.MinValue;
             decimal iy = decimal.MinValue;
 
-            decimal.TryParse(x, out ix);
-            decimal.TryParse(y, out iy);
+            if (!decimal.TryParse(x, out ix)) ix = decimal.MinValue;
+            if (!decimal.TryParse(y, out iy)) iy = decimal.MinValue;
 
             return ix.CompareTo(iy);
         }
@@ -528,7 +523,7 @@ namespace FentaZa.Common
         /// </summary>
         public int WorkCount
         {
-            get { return _tasks.Count; }
+            get { return _tasks.Count - _processed; }
         }
 
         int _processed = 0;
@@ -613,19 +608,17 @@ namespace FentaZa.Common
         {
             EventWaitHandle ewh = (EventWaitHandle)obj;
 
-            // Every worker blocks here once before taking any task; Start always ends with Resume,
+            // Every worker blocks on its handle before each task; Start always ends with Resume,
             // which sets all handles, so work begins only after every thread and the timer exist.
-            // The handle is only checked this one time, so a later Suspend does not stop a thread
-            // that is already looping.
-            ewh.WaitOne();
+            // A later Suspend stops each thread before its next task.
             while (true)
             {
+                ewh.WaitOne();
                 WaitCallback callback = null;
                 object state = null;
 
                 // Taking a task and moving _processed forward happen under one lock, so two
-                // workers never run the same entry. Tasks stay in _tasks after they run, so
-                // WorkCount is the number added so far, not the number still left.
+                // workers never run the same entry. Tasks stay in _tasks after they run.
                 lock (this)
                 {
                     if (this._processed < this._tasks.Count)
