@@ -124,6 +124,25 @@ namespace FentaZa.Tests
         }
 
         /// <summary>
+        /// Tells whether a process whose command line holds the text is still running.
+        /// </summary>
+        static bool Running(string text)
+        {
+            foreach (string process in Directory.GetDirectories("/proc"))
+            {
+                try
+                {
+                    if (File.ReadAllText(Path.Combine(process, "cmdline")).Contains(text))
+                        return true;
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Runs the action with a recording xdg-open first on PATH and gives back the URLs that
         /// reached it, in any order, once there are as many as expected.
         /// </summary>
@@ -148,6 +167,7 @@ namespace FentaZa.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(dir, true);
             }
         }
 
@@ -240,6 +260,7 @@ namespace FentaZa.Tests
         public void ClearIeCacheHandsItsCommandsToTheCommandInterpreter()
         {
             IEBrowserHelper.ClearIeCache();
+            Assert.True(SpinWait.SpinUntil(() => !Running("cmd.exe"), 20000));
         }
 
         [Fact]
