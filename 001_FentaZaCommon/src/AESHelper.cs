@@ -21,7 +21,10 @@ namespace FentaZa.Common
             {
                 key = key.Substring(0, 32);
             }
-            return UTF8Encoding.UTF8.GetBytes(key);
+            // A character outside ASCII takes more than one byte, so the bytes are cut to 32 too.
+            byte[] keyBytes = UTF8Encoding.UTF8.GetBytes(key);
+            Array.Resize(ref keyBytes, 32);
+            return keyBytes;
         }
         public static byte[] Encrypt(byte[] toEncrypt, string key)
         {

@@ -15,11 +15,13 @@ namespace FentaZa.Common
         /// <param name="url"></param>
         public static void OpenPage(string url)
         {
-            // The Internet Explorer fallback runs only when this call throws. Failures in both
-            // paths are swallowed, so callers get no signal that nothing opened.
+            // The Internet Explorer fallback runs when this call throws or returns 32 or less, the
+            // shell's sign of failure. Failures in both paths are swallowed, so callers get no
+            // signal that nothing opened.
             try
             {
-                WinAPI.ShellExecute(IntPtr.Zero, "open", url, "", "", WinAPI.ShowCommands.SW_SHOWNORMAL);
+                if (WinAPI.ShellExecute(IntPtr.Zero, "open", url, "", "", WinAPI.ShowCommands.SW_SHOWNORMAL).ToInt64() <= 32)
+                    throw new Exception("ShellExecute failed");
             }
             catch
             {

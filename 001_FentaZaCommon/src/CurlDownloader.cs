@@ -90,7 +90,7 @@ namespace FentaZa.Common
                 var readResultHandle = strReader.BeginRead(null, null);
 
                 //等待 /IO/ 返回； 时间为等待总时间，而不是等待超过了2秒中  !!!一定要判断 是否返回了true；
-                var waitResult = readResultHandle.AsyncWaitHandle.WaitOne(1000 * maxWaitSeconds, true);
+                var waitResult = readResultHandle.AsyncWaitHandle.WaitOne(maxWaitSeconds <= 0 ? System.Threading.Timeout.Infinite : 1000 * maxWaitSeconds, true);
                 // False means the read did not finish within maxWaitSeconds. curl is killed so its
                 // output pipe closes before EndRead.
                 if (!waitResult)
@@ -126,7 +126,7 @@ namespace FentaZa.Common
             }
 
             // The read and this exit wait each allow up to maxWaitSeconds, so a call can block for
-            // about twice that: 60 seconds for a 30-second limit. A limit of 0 or less waits here
+            // about twice that: 60 seconds for a 30-second limit. A limit of 0 or less waits in both
             // with no bound.
             if (process != null)
             {
@@ -236,7 +236,7 @@ namespace FentaZa.Common
                 //异步读取数据
                 var readResultHandle = strReader.BeginRead(null, null);
                 //等待 /IO/ 返回； 时间为等待总时间，而不是等待超过了2秒中  !!!一定要判断 是否返回了true；
-                var waitResult = readResultHandle.AsyncWaitHandle.WaitOne(1000 * maxWaitSeconds, true);
+                var waitResult = readResultHandle.AsyncWaitHandle.WaitOne(maxWaitSeconds <= 0 ? System.Threading.Timeout.Infinite : 1000 * maxWaitSeconds, true);
                 if (!waitResult)
                 {
                     //杀掉进程

@@ -28,6 +28,7 @@ namespace FentaZa.Common
                     object installedObj = subKey.GetValue("Installed");
                     if (installedObj != null && installedObj.ToString() == "1")
                         installed = true;
+                    subKey.Close();
                 }
             }
             catch { }

@@ -19,7 +19,9 @@ namespace FentaZa.Common
         {
             try
             {
-                WinAPI.ShellExecute(IntPtr.Zero, "open", url, String.Empty, String.Empty, WinAPI.ShowCommands.SW_SHOWNORMAL);
+                // A value of 32 or less is the shell's sign of failure, which turns to Internet Explorer.
+                if (WinAPI.ShellExecute(IntPtr.Zero, "open", url, String.Empty, String.Empty, WinAPI.ShowCommands.SW_SHOWNORMAL).ToInt64() <= 32)
+                    throw new Exception("ShellExecute failed");
             }
             catch
             {
@@ -112,6 +114,7 @@ namespace FentaZa.Common
                     var root = Registry.CurrentUser;
                     var rkControl = root.OpenSubKey(keyControl, true);
                     if (rkControl == null) rkControl = root.CreateSubKey(keyControl);
+                    if (rkControl != null) rkControl.Close();
                     var rkBrowserEmu = root.OpenSubKey(keyBrowserEmu, true);
                     if (rkBrowserEmu == null) rkBrowserEmu = root.CreateSubKey(keyBrowserEmu);
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Text;
 using LibCurlNet;
@@ -62,22 +63,26 @@ namespace FentaZa.Common
                 };
                 easy.SetOpt(CURLoption.CURLOPT_HEADERFUNCTION, hf);
 
-                StringBuilder sb = new StringBuilder();
+                // The body is decoded once at the end, so a character split between two chunks
+                // stays whole.
+                MemoryStream body = new MemoryStream();
                 Easy.WriteFunction wf = delegate(byte[] buf, int size, int nmemb, object extraData) {
-                    var data = encoding.GetString(buf);
-                    sb.Append(data);
+                    body.Write(buf, 0, buf.Length);
                     return size * nmemb;
                 };
                 easy.SetOpt(CURLoption.CURLOPT_WRITEFUNCTION, wf);
 
-                easy.Perform();
+                // A transfer that failed, such as a timeout or a refused connection, fails the call.
+                CURLcode code = easy.Perform();
                 easy.Cleanup();
+                if (code != CURLcode.CURLE_OK)
+                    throw new Exception(code.ToString());
 
                 var responseCookie = CookieHelper.ParseCookiesFromRawHeader(headers.ToString());
                 foreach (var cookie in responseCookie)
                     cookies.Add(cookie);
 
-                result = sb.ToString();
+                result = encoding.GetString(body.ToArray());
             }
             catch (Exception ex)
             {
@@ -139,22 +144,23 @@ namespace FentaZa.Common
                 };
                 easy.SetOpt(CURLoption.CURLOPT_HEADERFUNCTION, hf);
 
-                StringBuilder sb = new StringBuilder();
+                MemoryStream body = new MemoryStream();
                 Easy.WriteFunction wf = delegate(byte[] buf, int size, int nmemb, object extraData) {
-                    var wdata = encoding.GetString(buf);
-                    sb.Append(wdata);
+                    body.Write(buf, 0, buf.Length);
                     return size * nmemb;
                 };
                 easy.SetOpt(CURLoption.CURLOPT_WRITEFUNCTION, wf);
 
-                easy.Perform();
+                CURLcode code = easy.Perform();
                 easy.Cleanup();
+                if (code != CURLcode.CURLE_OK)
+                    throw new Exception(code.ToString());
 
                 var responseCookie = CookieHelper.ParseCookiesFromRawHeader(responseHeaders.ToString());
                 foreach (var cookie in responseCookie)
                     cookies.Add(cookie);
 
-                result = sb.ToString();
+                result = encoding.GetString(body.ToArray());
             }
             catch (Exception ex)
             {

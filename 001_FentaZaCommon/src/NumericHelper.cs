@@ -60,15 +60,18 @@ namespace FentaZa.Common
         #endregion
 
         #region 随机函数
+        static readonly Random _random = new Random();
+
         /// <summary>
         /// 获取一个随机数
         /// </summary>
         /// <returns></returns>
         public static double GetRandomDouble()
         {
-            Random r = new Random();
-            // The result lies in the range [0, 1).
-            return r.NextDouble();
+            // The result lies in the range [0, 1). One generator serves every call, since
+            // generators made in quick succession can share a clock seed.
+            lock (_random)
+                return _random.NextDouble();
         }
         #endregion
 

@@ -148,11 +148,15 @@ namespace FentaZa.Taobao.Common
             ret.ProductName = match.Groups[1].Value;
             p = "<input type=\"text\" class=\"text text-short\" id=\"buynow\" onblur=\"fillSkuPrice\\(\\);\" maxLength=\"12\" size=\"12\" name=\"t\" value=\"([\\d\\.]+)\"\\s*?/>";
             match = Regex.Match(text, p, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            // Price and amount have no such fallback. An empty match makes Convert throw
-            // FormatException, which leaves the download loop and stops it.
+            // Price and amount have no such fallback: a page where either does not match is
+            // skipped like one without the heading, so the download goes on with the next product.
+            if (!match.Success)
+                return null;
             ret.Price = Convert.ToDecimal(match.Groups[1].Value);
             p = "<input type=\"text\" class=\"text text-short\" name=\"_fma.pu._0.q\" value=\"(\\d+)\"  id=\"quantityId\"/>";
             match = Regex.Match(text, p, RegexOptions.IgnoreCase);
+            if (!match.Success)
+                return null;
             ret.Amount = Convert.ToInt32(match.Groups[1].Value);
             return ret;
 

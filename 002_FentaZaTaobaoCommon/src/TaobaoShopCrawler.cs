@@ -33,6 +33,7 @@ namespace FentaZa.Taobao.Common
         {
             List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
             StringCollection urlList = new StringCollection();
+            StringCollection pageList = new StringCollection();
 
             // On an exception the walk restarts from the page where it failed, since url has
             // already advanced; list and urlList keep what earlier pages gave.
@@ -80,9 +81,12 @@ namespace FentaZa.Taobao.Common
                             }
                         }
 
-                        // A null result ends the while loop; a page that links back to itself
-                        // would loop without end.
+                        // A null result ends the while loop, and so does a link back to a page
+                        // already walked, whatever fragment it carries.
+                        pageList.Add(url.Split('#')[0]);
                         url = GetNextPageUrl(url, text);
+                        if (url != null && pageList.Contains(url.Split('#')[0]))
+                            url = null;
                     }
                 }
                 catch (Exception)
@@ -135,7 +139,7 @@ namespace FentaZa.Taobao.Common
             patternCollection.Add("<a [^<>]*?href=\"([^\"]*?)\"\\s*>下一页</a>");
             patternCollection.Add("<a[^<>]*? href=['\"]([^'\"]*?)['\"]( class=\"next\")?>下一页</a>");
             patternCollection.Add("<a[^<>]*? href=['\"]([^'\"]*?)['\"]( class=\"next\")?>下一页[^<>]*?</a>");
-            patternCollection.Add("<a class=\"J_SearchAsync next\" href=\"(.*?)\">下一页</a>");
+            patternCollection.Add("<a class=\"J_SearchAsync next\" href=\"([^\"]*?)\">下一页</a>");
 
             string href = "";
             foreach (string pattern in patternCollection)

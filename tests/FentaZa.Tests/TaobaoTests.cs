@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Serialization;
 using FentaZa.Common;
@@ -18,6 +19,7 @@ namespace FentaZa.Tests
         const string IdA = "0123456789abcdef0123456789abcdef";
         const string IdB = "fedcba9876543210fedcba9876543210";
         const string IdGone = "00000000000000000000000000000000";
+        const string IdOdd = "11111111111111111111111111111111";
 
         static string ListingPage(int page, params string[] ids)
         {
@@ -48,13 +50,15 @@ namespace FentaZa.Tests
                 string url = request.RawUrl;
                 string page;
                 if (url == listing)
-                    page = ListingPage(1, IdA, IdGone);
+                    page = ListingPage(1, IdOdd, IdA, IdGone);
                 else if (url == listing + "&page=2")
                     page = ListingPage(2, IdB);
                 else if (url.Contains("edit.htm?id=" + IdA + "&auto=false"))
                     page = EditPage("V134-狸花雨伞", "狸花雨伞 折叠", "39.90", "15");
                 else if (url.Contains("edit.htm?id=" + IdB + "&auto=false"))
                     page = EditPage("V135", "晴雨伞", "12", "0");
+                else if (url.Contains("edit.htm?id=" + IdOdd + "&auto=false"))
+                    page = EditPage("V133", "旧伞", "面议", "1");
                 else
                     page = "<p>no such item</p>";
                 LocalServer.Send(response, page, Gbk);
@@ -74,7 +78,7 @@ namespace FentaZa.Tests
                 Assert.Equal(39.90m, first.Price);
                 Assert.Equal(15, first.Amount);
                 Assert.All(products, p => Assert.Equal("出售中", p.State));
-                Assert.Equal(new[] { "正在下载出售中的宝贝", "正在下载出售中的宝贝，第2页，共2页", "正在获取商品参数，第1个，共3个", "正在获取商品参数，第2个，共3个", "正在获取商品参数，第3个，共3个" }, messages);
+                Assert.Equal(new[] { "正在下载出售中的宝贝", "正在下载出售中的宝贝，第2页，共2页", "正在获取商品参数，第1个，共4个", "正在获取商品参数，第2个，共4个", "正在获取商品参数，第3个，共4个", "正在获取商品参数，第4个，共4个" }, messages);
                 Assert.All(cookieHeaders, c => Assert.Equal("_tb_token_=t1", c));
 
                 products.Clear();
@@ -262,6 +266,8 @@ namespace FentaZa.Tests
                 else if (request.RawUrl == "/shop/list.htm?page=2&x=1")
                     page = "<a class=\"item-name\" href=\"http://item.example/?id=2\">伞架</a><a class=\"item-name\" href=\"http://item.example/?id=3\">雨衣</a>"
                         + "<a class=\"J_SearchAsync next\" href='list.htm?page=3'>下一页&gt;&gt;</a>";
+                else if (request.RawUrl == "/shop/last.htm")
+                    page = "<a class=\"item-name\" href=\"http://item.example/?id=4\">雨靴</a><a class=\"next\" href=\"#\">下一页</a>";
                 else
                     page = "<p>没有更多</p>";
                 LocalServer.Send(response, page, Gbk);
@@ -269,6 +275,11 @@ namespace FentaZa.Tests
             {
                 var messages = new List<string>();
                 var crawler = new TaobaoShopCrawler(messages.Add, new CookieContainer());
+                var walk = Task.Run(() => crawler.GetProducts(server.Url + "shop/last.htm", null));
+                Assert.True(walk.Wait(20000), "a link back to the same page was followed without end");
+                Assert.Equal(new[] { "雨靴" }, walk.Result.Select(p => p.Value));
+
+                messages.Clear();
                 List<KeyValuePair<string, string>> products = crawler.GetProducts(server.Url + "shop/list.htm", null);
 
                 Assert.Equal(new[] { "http://item.example/?id=1&s=1", "http://item.example/?id=2", "http://item.example/?id=3" }, products.Select(p => p.Key));

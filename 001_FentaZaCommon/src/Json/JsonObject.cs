@@ -556,7 +556,8 @@ namespace FentaZa.Common
         public void AddWork(WaitCallback callback, object state)
         {
             KeyValuePair<WaitCallback, object> task = new KeyValuePair<WaitCallback, object>(callback, state);
-            this._tasks.Add(task);
+            lock (this)
+                this._tasks.Add(task);
         }
 
         /// <summary>
