@@ -134,15 +134,15 @@ namespace FentaZa.Common
                 string registStr = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
                 // Writing under HKEY_CURRENT_USER affects only the current user and needs no
                 // machine-wide rights. The key is created when missing.
-                Microsoft.Win32.RegistryKey chrome = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registStr, true);
-                if (chrome == null)
+                Microsoft.Win32.RegistryKey emulationKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registStr, true);
+                if (emulationKey == null)
                 {
-                    chrome = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registStr);
+                    emulationKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registStr);
                 }
 
                 // 8000 selects the IE8 mode named in the summary.
-                chrome.SetValue(fileInfo.Name, 8000, Microsoft.Win32.RegistryValueKind.DWord);
-                chrome.Close();
+                emulationKey.SetValue(fileInfo.Name, 8000, Microsoft.Win32.RegistryValueKind.DWord);
+                emulationKey.Close();
             }
         }
     }

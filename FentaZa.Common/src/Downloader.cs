@@ -111,11 +111,11 @@ namespace FentaZa.Common
                     Application.DoEvents();
                 // The DOM window is a COM object, so navigator.userAgent is read through
                 // late-bound InvokeMember calls rather than typed members.
-                var ifc = wb.Document.Window.DomWindow;
-                var ifct = ifc.GetType();
-                var nav = ifct.InvokeMember("navigator", BindingFlags.GetProperty, null, ifc, new object[] { });
-                var navt = nav.GetType();
-                var uaObj = navt.InvokeMember("userAgent", BindingFlags.GetProperty, null, nav, new object[] { });
+                var window = wb.Document.Window.DomWindow;
+                var windowType = window.GetType();
+                var navigator = windowType.InvokeMember("navigator", BindingFlags.GetProperty, null, window, new object[] { });
+                var navigatorType = navigator.GetType();
+                var uaObj = navigatorType.InvokeMember("userAgent", BindingFlags.GetProperty, null, navigator, new object[] { });
                 var useragent = uaObj.ToString();
                 useragent = StringHelper.TrimWebHeaderBadChars(useragent);//去掉会引起ProtocolViolationException的字符,不管怎样先去了
                 _SysIeUserAgent = useragent;
@@ -250,10 +250,10 @@ namespace FentaZa.Common
             {
                 // request is null when Create itself threw, for example on a malformed URL, hence
                 // the guard before ServicePoint is read.
-                var hreq = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
-                var hreq2 = ReflectionHelper.GetPropertyValues(request);
+                var hsp = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
+                var hreq = ReflectionHelper.GetPropertyValues(request);
                 var hresp = ReflectionHelper.GetPropertyValues(response);
-                Logger.LogException(new WithContextException(url, ex, hreq, hreq2, hresp));
+                Logger.LogException(new WithContextException(url, ex, hsp, hreq, hresp));
                 // Rethrows with the original stack trace so that callers such as TryDownload can
                 // retry.
                 throw;
@@ -346,10 +346,10 @@ namespace FentaZa.Common
             }
             catch (Exception ex)
             {
-                var hreq = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
-                var hreq2 = ReflectionHelper.GetPropertyValues(request);
+                var hsp = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
+                var hreq = ReflectionHelper.GetPropertyValues(request);
                 var hresp = ReflectionHelper.GetPropertyValues(response);
-                Logger.LogException(new WithContextException(url, ex, hreq, hreq2, hresp));
+                Logger.LogException(new WithContextException(url, ex, hsp, hreq, hresp));
                 throw;
             }
             finally
@@ -444,10 +444,10 @@ namespace FentaZa.Common
             }
             catch (Exception ex)
             {
-                var hreq = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
-                var hreq2 = ReflectionHelper.GetPropertyValues(request);
+                var hsp = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
+                var hreq = ReflectionHelper.GetPropertyValues(request);
                 var hresp = ReflectionHelper.GetPropertyValues(response);
-                Logger.LogException(new WithContextException(url, ex, hreq, hreq2, hresp));
+                Logger.LogException(new WithContextException(url, ex, hsp, hreq, hresp));
                 throw;
             }
             finally
@@ -549,10 +549,10 @@ namespace FentaZa.Common
             }
             catch (Exception ex)
             {
-                var hreq = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
-                var hreq2 = ReflectionHelper.GetPropertyValues(request);
+                var hsp = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
+                var hreq = ReflectionHelper.GetPropertyValues(request);
                 var hresp = ReflectionHelper.GetPropertyValues(response);
-                Logger.LogException(new WithContextException(url, ex, hreq, hreq2, hresp));
+                Logger.LogException(new WithContextException(url, ex, hsp, hreq, hresp));
                 throw;
             }
             finally
@@ -658,10 +658,10 @@ namespace FentaZa.Common
             }
             catch (Exception ex)
             {
-                var hreq = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
-                var hreq2 = ReflectionHelper.GetPropertyValues(request);
+                var hsp = ReflectionHelper.GetPropertyValues(request == null ? null : request.ServicePoint);
+                var hreq = ReflectionHelper.GetPropertyValues(request);
                 var hresp = ReflectionHelper.GetPropertyValues(response);
-                Logger.LogException(new WithContextException(url, ex, hreq, hreq2, hresp));
+                Logger.LogException(new WithContextException(url, ex, hsp, hreq, hresp));
                 throw;
             }
             finally

@@ -64,12 +64,12 @@ namespace FentaZa.Common
             object obj = null;
             try
             {
-                RegistryKey hklm = Registry.ClassesRoot;
-                RegistryKey sof = hklm.OpenSubKey(registryName);
-                if (sof != null)
+                RegistryKey classesRoot = Registry.ClassesRoot;
+                RegistryKey subKey = classesRoot.OpenSubKey(registryName);
+                if (subKey != null)
                 {
-                    obj = sof.GetValue("");
-                    sof.Close();
+                    obj = subKey.GetValue("");
+                    subKey.Close();
                 }
             }
             catch { }

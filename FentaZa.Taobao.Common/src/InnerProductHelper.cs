@@ -110,8 +110,8 @@ namespace FentaZa.Taobao.Common
         {
             current_page = max_page = 1;
             string text = "";
-            Downloader html = new Downloader();
-            html.TryDownload(url, TaobaoDefine.InnerEncoding, _cookies, _proxy, out text);
+            Downloader downloader = new Downloader();
+            downloader.TryDownload(url, TaobaoDefine.InnerEncoding, _cookies, _proxy, out text);
             // Ids are 32 hexadecimal characters taken from the row checkboxes.
             string p = "<input type=\"checkbox\" class=\"selector\" name=\"selectedIds\" value=\"([a-f0-9]{32})\" ";
             foreach (Match m in Regex.Matches(text,p,RegexOptions.IgnoreCase))
@@ -130,8 +130,8 @@ namespace FentaZa.Taobao.Common
         {
             string url = string.Format("http://sell.taobao.com/auction/publish/edit.htm?id={0}&auto=false", id);
             string text = "";
-            Downloader html = new Downloader();
-            html.TryDownload(url, TaobaoDefine.InnerEncoding, _cookies, _proxy, out text);
+            Downloader downloader = new Downloader();
+            downloader.TryDownload(url, TaobaoDefine.InnerEncoding, _cookies, _proxy, out text);
             InnerProduct ret = new InnerProduct();
             ret.ProductID = id;
             // Returns null when the page lacks the basic-information heading. This check runs

@@ -45,13 +45,13 @@ namespace FentaZa.Taobao.Common
                 if (!string.IsNullOrEmpty(origin))
                 {
                     JObject jObject = JObject.Parse(origin);
-                    JObject mod = (JObject)jObject["mods"];
-                    JObject nav = (JObject)mod["nav"];
+                    JObject mods = (JObject)jObject["mods"];
+                    JObject nav = (JObject)mods["nav"];
                     JObject data = (JObject)nav["data"];
-                    JObject notice = (JObject)data["breadcrumbs"];
+                    JObject breadcrumbs = (JObject)data["breadcrumbs"];
                     // A missing node on the mods.nav.data.breadcrumbs path throws and is swallowed
                     // by the catch below, giving 0.
-                    string sResultCount = notice.Value<string>("baobeiTotalHit");
+                    string sResultCount = breadcrumbs.Value<string>("baobeiTotalHit");
                     // Counts may be given in units of 万 (ten thousand), so "1.5万" becomes 15000.
                     if (sResultCount.IndexOf("万") > -1)
                     {

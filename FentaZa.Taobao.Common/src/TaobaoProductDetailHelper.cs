@@ -471,13 +471,13 @@ namespace FentaZa.Taobao.Common
 
         public string GetBuyerListUrl()
         {
-            string visitedCountUrl = "";
+            string buyerListUrl = "";
 
             string pattern = "<button id=\"J_listBuyerOnView\" type=\"button\" [^<>]+ detail:params=\"(.*?)\"\\s*?>";
             Match match = Regex.Match(_text, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (match.Success)
             {
-                visitedCountUrl = match.Groups[1].Value;
+                buyerListUrl = match.Groups[1].Value;
             }
             else
             {
@@ -485,7 +485,7 @@ namespace FentaZa.Taobao.Common
                 match = Regex.Match(_text, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 if (match.Success)
                 {
-                    visitedCountUrl = match.Groups[1].Value;
+                    buyerListUrl = match.Groups[1].Value;
                 }
                 else
                 {
@@ -493,7 +493,7 @@ namespace FentaZa.Taobao.Common
                     match = Regex.Match(_text, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
                     if (match.Success)
                     {
-                        visitedCountUrl = match.Groups[1].Value;
+                        buyerListUrl = match.Groups[1].Value;
                     }
                     else
                     {
@@ -501,7 +501,7 @@ namespace FentaZa.Taobao.Common
                         match = Regex.Match(_text, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
                         if (match.Success)
                         {
-                            visitedCountUrl = match.Groups[1].Value;
+                            buyerListUrl = match.Groups[1].Value;
                         }
                     }
                 }
@@ -509,12 +509,12 @@ namespace FentaZa.Taobao.Common
 
             // Drops a trailing ",showBuyerList", e.g. "…htm?id=1,showBuyerList" becomes
             // "…htm?id=1".
-            if (visitedCountUrl.EndsWith(",showBuyerList", StringComparison.CurrentCultureIgnoreCase))
+            if (buyerListUrl.EndsWith(",showBuyerList", StringComparison.CurrentCultureIgnoreCase))
             {
-                visitedCountUrl = visitedCountUrl.Substring(0, visitedCountUrl.LastIndexOf(",showBuyerList", StringComparison.CurrentCultureIgnoreCase));
+                buyerListUrl = buyerListUrl.Substring(0, buyerListUrl.LastIndexOf(",showBuyerList", StringComparison.CurrentCultureIgnoreCase));
             }
 
-            return visitedCountUrl;
+            return buyerListUrl;
         }
 
         /// <summary>
