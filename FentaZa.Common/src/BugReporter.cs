@@ -22,7 +22,7 @@ namespace FentaZa.Common
 
         private string GetUrl(string url)
         {
-            HttpWebRequest hRequest = (System.Net.HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest hRequest = (HttpWebRequest)WebRequest.Create(url);
             hRequest.Method = "GET";
             hRequest.KeepAlive = true;
             hRequest.Timeout = 60000;
@@ -39,7 +39,7 @@ namespace FentaZa.Common
 
         private string PostData(string url, string data)
         {
-            HttpWebRequest hRequest = (System.Net.HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest hRequest = (HttpWebRequest)WebRequest.Create(url);
             hRequest.Method = "POST";
             hRequest.KeepAlive = true;
             hRequest.ContentType = "application/x-www-form-urlencoded";

@@ -63,13 +63,11 @@ namespace FentaZa.Common
         /// <returns></returns>
         public static double ToTimeStampMilliseconds(DateTime dt)
         {
-            double intResult = 0;
             // The epoch is shifted into local time, so dt is read as local time. In UTC+8 the
             // epoch becomes 1970-01-01 08:00 local, and that local time maps to 0. Fractional
             // milliseconds are kept in the double.
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            intResult = (dt - startTime).TotalMilliseconds;
-            return intResult;
+            return (dt - startTime).TotalMilliseconds;
         }
 
 
@@ -77,12 +75,10 @@ namespace FentaZa.Common
         //将datetime转化为unix时间戳
         public static double ToUnixTimeStamp(this DateTime dt)
         {
-            double intResult = 0;
             // This uses the same local-time epoch as ToTimeStampMilliseconds, but counts seconds
             // and keeps any fraction.
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            intResult = (dt - startTime).TotalSeconds;
-            return intResult;
+            return (dt - startTime).TotalSeconds;
         }
         /// <summary>
         /// 获取从1970年开始的日期时间
@@ -91,24 +87,19 @@ namespace FentaZa.Common
         /// <returns></returns>
         public static DateTime GetDateTimeFromUnixTimeStamp(double seconds)
         {
-            DateTime resDt = DateTime.MinValue;
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            resDt = startTime.AddSeconds(seconds);
-            return resDt;
+            return startTime.AddSeconds(seconds);
         }
         /// <summary>
         /// 获取从1970年开始的日期时间
         /// </summary>
-        /// <param name="seconds"></param>
+        /// <param name="milliseconds"></param>
         /// <returns></returns>
-        public static DateTime GetDateTimeFromMilliseconds(double seconds)
+        public static DateTime GetDateTimeFromMilliseconds(double milliseconds)
         {
-            DateTime resDt = DateTime.MinValue;
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            // The argument is added as milliseconds, whatever its name says, and the result is
-            // local time.
-            resDt = startTime.AddMilliseconds(seconds);
-            return resDt;
+            // The result is local time.
+            return startTime.AddMilliseconds(milliseconds);
         }
 
         /// <summary>

@@ -287,7 +287,6 @@ namespace FentaZa.Taobao.Common
             patternCollection.Add("<del id=\"J_StrPrice\"\\s?>\\s*?(\\d+\\.\\d{2})[\\d\\.\\s\\-]*?</del>");
             patternCollection.Add("<em class=\"tb-rmb-num\"\\s?>\\s*?(\\d+\\.\\d{2})[\\d\\.\\s\\-]*?</em>");
 
-            patternCollection.Add("<em class=\"tb-rmb-num\"\\s?>\\s*?(\\d+\\.\\d{2})[\\d\\.\\s\\-]*?</em>");
             patternCollection.Add("<strong class=\"J_originalPrice\"\\s?>\\s*?(\\d+\\.\\d{2})[\\d\\.\\s\\-]*?</strong>");
 
             foreach (string pattern in patternCollection)

@@ -100,7 +100,7 @@ namespace FentaZa.Common.Json
         public static implicit operator JsonObject(JsonNull value)
         {
             // Turns a JSON null into a null JsonObject reference.
-            return (JsonObject)null;
+            return null;
         }
         #endregion
     }
@@ -177,16 +177,15 @@ namespace FentaZa.Common
         /// <returns></returns>
         public static string Md5(string str)
         {
-            string temp = str;
-            string pwd = "";
+            string hex = "";
 
-            MD5CryptoServiceProvider md51 = new MD5CryptoServiceProvider();
-            byte[] t = md51.ComputeHash(Encoding.UTF8.GetBytes(temp));
-            for (int i = 0; i < t.Length; i++)
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
+            for (int i = 0; i < hash.Length; i++)
             {
-                pwd = pwd + t[i].ToString("x2");
+                hex = hex + hash[i].ToString("x2");
             }
-            return pwd;
+            return hex;
         }
 
 
