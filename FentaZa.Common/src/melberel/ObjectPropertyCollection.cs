@@ -118,10 +118,10 @@ namespace melberel
         /// CanWrite. Order follows the dictionary and is not fixed. Filtering is lazy, so an Add or
         /// Remove during iteration throws InvalidOperationException.
         /// </summary>
-        public IEnumerator<ObjectProperty> GetEnumerator(bool? canwirte, bool? canread)
+        public IEnumerator<ObjectProperty> GetEnumerator(bool? canwrite, bool? canread)
         {
 
-            if (canwirte == null)
+            if (canwrite == null)
             {
                 if (canread == null)
                 {
@@ -146,10 +146,10 @@ namespace melberel
             {
                 if (canread == null)
                 {
-                    var wirte = (bool)canwirte;
+                    var write = (bool)canwrite;
                     foreach (var item in Items.Values)
                     {
-                        if (item.CanWrite == wirte)
+                        if (item.CanWrite == write)
                         {
                             yield return item;
                         }
@@ -158,7 +158,7 @@ namespace melberel
                 else
                 {
                     var read = (bool)canread;
-                    var write = (bool)canwirte;
+                    var write = (bool)canwrite;
                     foreach (var item in Items.Values)
                     {
                         if (item.CanWrite == write && item.CanRead == read)
